@@ -48,7 +48,7 @@ public class Reseter : MonoBehaviour
         }
     }
 
-    void OnTriggerEnter(Collider other)
+    void OnTriggerEnter2D(Collider2D other)
     {
         if (other.tag.Equals("Player"))
         {
@@ -56,7 +56,7 @@ public class Reseter : MonoBehaviour
         }
     }
 
-    void OnTriggerExit(Collider other)
+    void OnTriggerExit2D(Collider2D other)
     {
         if (other.tag.Equals("Player"))
         {

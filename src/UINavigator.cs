@@ -122,7 +122,7 @@ public class UINavigator<T> : MonoBehaviour
     /// </summary>
     public virtual void OnMove(Vector2 input)
     {
-        if (uISkills.isTransitioning) return;
+        if (uISkills != null && uISkills.isTransitioning) return;
 
         moveInput = input;
 

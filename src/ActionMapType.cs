@@ -1,0 +1,5 @@
+public enum ActionMapType
+{
+    UI,
+    Gameplay
+}

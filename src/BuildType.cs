@@ -1,0 +1,5 @@
+public enum BuildType
+{
+    House,
+    Hut
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CheckPoint : MonoBehaviour
+{
+    public int checkPointId;
+}

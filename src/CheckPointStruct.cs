@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public struct CheckPointStruct
+{
+    public List<CheckPoint> checkpoints;
+}

@@ -1,0 +1,4 @@
+public struct OnSkillModalOpenedStruct
+{
+    public bool opened;
+}

@@ -1,0 +1,6 @@
+public struct OnTutorialTriggered
+{
+    public string title;
+    public string description;
+    public float duration;
+}

@@ -1,0 +1,4 @@
+public struct PlayAudioStruct
+{
+    public string soundName;
+}

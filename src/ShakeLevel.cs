@@ -1,0 +1,7 @@
+public enum ShakeLevel
+{
+    one,
+    two,
+    three,
+    four
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class SkillLevelProgression
+{
+    public SkillLevel level;
+    public float skillPropertie;
+    public float secondSkillPropertie;
+}

@@ -1,0 +1,4 @@
+public struct StopAudioStruct
+{
+    public string soundName;
+}
