@@ -18,8 +18,10 @@ public class Game
     public bool quit;
     public float time;
 
-    public Game()
+    /// <param name="openHubOnStart">DevicesHub's field as the scene sets it; the code default opens the hub.</param>
+    public Game(bool openHubOnStart = true)
     {
+        Scenes.openHubOnStart = openHubOnStart;
         Engine.Reset();
         DataManager.SetData(default(CommicStruct));
         SceneOperator.lockScene = false;

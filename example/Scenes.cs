@@ -16,6 +16,8 @@ public static class Scenes
 {
     public static readonly string[] SkillNames = { "Speed", "Agility", "Strength", "Defense", "Attack", "Discipline", "Morale" };
 
+    public static bool openHubOnStart = true;
+
     public static void Register()
     {
         SceneManager.RegisterScene(CommicController.SCENE_NAME, BuildCommic);
@@ -89,6 +91,12 @@ public static class Scenes
         var slots = Make("Slots", canvas.transform, 0, 0, true);
         var stackButtons = Enumerable.Range(1, 5).Select(i => Add<UIButton>(Make("Stack" + i, stack.transform, 0, 3 - i, true))).ToList();
         var slotButtons = Enumerable.Range(1, 4).Select(i => Add<UIButton>(Make("P" + i, slots.transform, 3 * i, 0, true))).ToList();
+        for (int i = 0; i < stackButtons.Count; i++)
+        {
+            stackButtons[i].up = i > 0 ? stackButtons[i - 1].gameObject : null;
+            stackButtons[i].down = i < stackButtons.Count - 1 ? stackButtons[i + 1].gameObject : null;
+        }
+
         for (int i = 0; i < slotButtons.Count; i++)
         {
             Add<ComponentTag>(slotButtons[i].gameObject, t => t.componentTag = slotButtons[i].name);
@@ -108,6 +116,7 @@ public static class Scenes
 
         Add<DevicesHub>(hub, h =>
         {
+            h.openHubOnStart = openHubOnStart;
             h.hubDevicePrefab = marker;
             h.canvasGroup = Add<CanvasGroup>(canvas, c => c.alpha = 0);
             h.stackUIButtons = stackButtons;
@@ -194,7 +203,7 @@ public static class Scenes
         var checkPoints = new List<CheckPoint>
         {
             Add<CheckPoint>(Make("CheckPoint0", null, 0, 3), c => c.checkPointId = 0),
-            Add<CheckPoint>(Make("CheckPoint1", null, 340, 0), c => c.checkPointId = 1),
+            Add<CheckPoint>(Make("CheckPoint1", null, 370, 0), c => c.checkPointId = 1),
         };
 
         var skillsData = ScriptableObject.CreateInstance<SkillsData>();

@@ -162,12 +162,28 @@ namespace UnityEngine.InputSystem
             value = newValue;
             if (newValue == Vector2.zero)
             {
-                canceled?.Invoke(default);
+                Fire(canceled);
                 return;
             }
 
-            if (wasZero) started?.Invoke(default);
-            performed?.Invoke(default);
+            if (wasZero) Fire(started);
+            Fire(performed);
+        }
+
+        /// <summary>An exception in a callback is logged and the other callbacks still run.</summary>
+        static void Fire(Action<CallbackContext> callbacks)
+        {
+            foreach (Action<CallbackContext> callback in callbacks?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try
+                {
+                    callback(default);
+                }
+                catch (Exception exception)
+                {
+                    Debug.LogException(exception);
+                }
+            }
         }
     }
 }
