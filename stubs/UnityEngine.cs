@@ -22,8 +22,6 @@ namespace UnityEngine
         public static Vector2 one => new Vector2(1, 1);
         public static Vector2 up => new Vector2(0, 1);
         public static Vector2 down => new Vector2(0, -1);
-        public static Vector2 left => new Vector2(-1, 0);
-        public static Vector2 right => new Vector2(1, 0);
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
@@ -48,7 +46,6 @@ namespace UnityEngine
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 zero => new Vector3(0, 0, 0);
         public static Vector3 one => new Vector3(1, 1, 1);
-        public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 right => new Vector3(1, 0, 0);
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
@@ -181,11 +178,10 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Engine.Instantiate(original, null, position);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Engine.Instantiate(original, parent, position);
 
-        /// <summary>Destroyed at the end of the frame.</summary>
+        /// <summary>A GameObject (the only kind the game destroys) goes at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
             if (obj is GameObject gameObject) Engine.destroyQueue.Add(gameObject);
-            else if (obj is Component component) Engine.destroyQueue.Add(component.gameObject);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -263,7 +259,7 @@ namespace UnityEngine
     }
 
     /// <summary>Position is the parent's position plus the local position; rotation is kept, not applied.</summary>
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -273,7 +269,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
         public Transform root => parentTransform == null ? this : parentTransform.root;
-        public int childCount => children.Count;
 
         public Vector3 position
         {
@@ -307,8 +302,6 @@ namespace UnityEngine
             parentTransform.children.Insert(Math.Min(index, parentTransform.children.Count), this);
         }
 
-        public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public class RectTransform : Transform
@@ -450,8 +443,6 @@ namespace UnityEngine
         static float fixedTimeBank;
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
-        public static event Action afterFrame;
-
         /// <summary>Every live GameObject, scene by scene, in creation order.</summary>
         public static IEnumerable<GameObject> Objects() => SceneManager.scenes.SelectMany(s => s.objects).Where(o => !o.destroyed).ToList();
 
@@ -531,7 +522,6 @@ namespace UnityEngine
             DestroyQueued();
             Input.keysDown.Clear();
             frame++;
-            afterFrame?.Invoke();
         }
 
         /// <summary>Destroys every object at once, persistent ones too, and resets time: a fresh start.</summary>
@@ -643,7 +633,6 @@ namespace UnityEngine
         {
             if (behaviour.enableSent == state) return;
             behaviour.enableSent = state;
-            if (!state) coroutines.Where(c => c.owner == (object)behaviour).ToList().ForEach(c => c.done = true);
             Send(behaviour, state ? "OnEnable" : "OnDisable");
         }
 
@@ -674,6 +663,8 @@ namespace UnityEngine
                     if (behaviour.awoken) SetEnabledState(behaviour, false);
                 }
             }
+
+            coroutines.Where(c => tree.Contains(c.owner.gameObject)).ToList().ForEach(c => c.done = true);
         }
 
         static void DestroyQueued()
