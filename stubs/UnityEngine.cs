@@ -718,7 +718,8 @@ namespace UnityEngine
 
             building = wasBuilding;
             if (parent != null) clone.transform.SetParent(parent);
-            clone.transform.position = position ?? source.transform.localPosition;
+            if (position.HasValue) clone.transform.position = position.Value;
+            else clone.transform.localPosition = source.transform.localPosition;
             if (!building) WakeTree(Tree(clone));
             return (T)map[original];
         }
