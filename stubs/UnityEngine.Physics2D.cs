@@ -187,6 +187,8 @@ namespace UnityEngine
             }
 
             var colliders = ActiveColliders();
+            var bodyOf = colliders.ToDictionary(c => c, c => c.attachedRigidbody);
+            Rigidbody2D Dynamic(Collider2D collider) => bodyOf[collider] != null && bodyOf[collider].bodyType == RigidbodyType2D.Dynamic ? bodyOf[collider] : null;
             var solids = colliders.Where(c => !c.isTrigger).ToList();
             for (int i = 0; i < solids.Count; i++)
             {
@@ -194,7 +196,7 @@ namespace UnityEngine
                 {
                     Collider2D a = solids[i], b = solids[j];
                     Rigidbody2D bodyA = Dynamic(a), bodyB = Dynamic(b);
-                    if ((bodyA == null && bodyB == null) || a.attachedRigidbody == b.attachedRigidbody || !Collides(a, b) || !a.Overlaps(b)) continue;
+                    if ((bodyA == null && bodyB == null) || bodyOf[a] == bodyOf[b] || !Collides(a, b) || !a.Overlaps(b)) continue;
                     PushOut(a, b, bodyA, bodyB);
                 }
             }
@@ -205,8 +207,8 @@ namespace UnityEngine
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider2D a = colliders[i], b = colliders[j];
-                    if (!(a.isTrigger || b.isTrigger) || (a.attachedRigidbody == null && b.attachedRigidbody == null)) continue;
-                    if (a.attachedRigidbody == b.attachedRigidbody || !a.Overlaps(b)) continue;
+                    if (!(a.isTrigger || b.isTrigger) || (bodyOf[a] == null && bodyOf[b] == null)) continue;
+                    if (bodyOf[a] == bodyOf[b] || !a.Overlaps(b)) continue;
                     touching.Add((a, b));
                 }
             }
@@ -221,12 +223,6 @@ namespace UnityEngine
         {
             if (!pair.a.destroyed) Engine.SendToObject(pair.a.gameObject, message, pair.b);
             if (!pair.b.destroyed) Engine.SendToObject(pair.b.gameObject, message, pair.a);
-        }
-
-        static Rigidbody2D Dynamic(Collider2D collider)
-        {
-            Rigidbody2D body = collider.attachedRigidbody;
-            return body != null && body.bodyType == RigidbodyType2D.Dynamic ? body : null;
         }
 
         static bool Collides(Collider2D a, Collider2D b) => !ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer));
