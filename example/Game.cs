@@ -106,6 +106,8 @@ public class Game
 
         var popups = Engine.Live<Pin>().Where(p => p.name.StartsWith("Number")).Select(p => p.GetComponentInChildren<TMP_Text>().text).ToList();
         if (popups.Count > 0) parts.Add("popups: " + string.Join(", ", popups));
+        var effects = VFXManager.Instance != null ? VFXManager.Instance.GetComponentsInChildren<ParticleSystem>().Select(p => p.name).ToList() : new List<string>();
+        if (effects.Count > 0) parts.Add("effects: " + string.Join(", ", effects));
         return string.Join(" | ", parts);
     }
 }

@@ -50,7 +50,7 @@ public class VFXManager : MonoBehaviour
 
             for (int i = 0; i < pool.poolSize; i++)
             {
-                GameObject vfx = Instantiate(pool.prefab);
+                GameObject vfx = Instantiate(pool.prefab, transform);
                 vfx.SetActive(false);
                 queue.Enqueue(vfx);
             }
