@@ -89,7 +89,7 @@ public static class Scenes
         var canvas = Make("HubCanvas", hub.transform, rect: true);
         var stack = Make("Stack", canvas.transform, -6, 0, true);
         var slots = Make("Slots", canvas.transform, 0, 0, true);
-        var stackButtons = Enumerable.Range(1, 5).Select(i => Add<UIButton>(Make("Stack" + i, stack.transform, 0, 3 - i, true))).ToList();
+        var stackButtons = Enumerable.Range(1, 6).Select(i => Add<UIButton>(Make("Stack" + i, stack.transform, 0, 3 - i, true))).ToList();
         var slotButtons = Enumerable.Range(1, 4).Select(i => Add<UIButton>(Make("P" + i, slots.transform, 3 * i, 0, true))).ToList();
         for (int i = 0; i < stackButtons.Count; i++)
         {
