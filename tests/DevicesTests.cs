@@ -32,6 +32,20 @@ public class DevicesTests
     }
 
     [Fact]
+    public void WithFiveKeyboardsAndNobodySeatedPClosesTheHub()
+    {
+        var game = new Game();
+        for (int i = 0; i < 4; i++) game.Plug();
+        game.Wait(0.5f);
+        Assert.Equal(5, Engine.Live<HubDevice>().Count());
+
+        game.Press("p");
+        game.Wait(0.5f);
+        Assert.Equal(0f, DevicesHub.instance.canvasGroup.alpha);
+        Assert.Empty(DevicesHub.instance.players);
+    }
+
+    [Fact]
     public void DevicesManagerKeepsFiveKeyboardsAndQueuesTheRest()
     {
         Engine.Reset();
@@ -117,11 +131,10 @@ public class DevicesTests
     [Fact]
     public void EffectsComeFromTheirPoolAndReturnAfterTwoSeconds()
     {
-        var game = new Game();
-        game.Wait(Game.FrameTime);
+        var game = Play.ToGameplay(1);
         var vfx = VFXManager.Instance;
         var effects = Enumerable.Range(0, 5).Select(i => vfx.CreateVFX("Ballimpact", new Vector3(i, 1, 0))).ToList();
-        Assert.All(effects, e => Assert.True(e.activeSelf));
+        Assert.All(effects, e => Assert.True(e != null && e.activeSelf));
         Assert.Equal(new Vector3(2, 1, 0), effects[2].transform.position);
         Assert.Null(vfx.CreateVFX("Ballimpact", Vector3.zero));
         Assert.Null(vfx.CreateVFX("Unknown", Vector3.zero));
