@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -57,8 +58,14 @@ public class SkillsTests
         game.Press("space");
         Assert.Equal(SkillLevel.Seven, save.skills[0].currentLevel);
         Assert.Equal("MAX", ui.skillSlots[0].skillNextLevel.text);
+        var exceptions = new List<string>();
+        Application.LogCallback onLog = (message, trace, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Application.logMessageReceived += onLog;
         game.Press("space");
+        Application.logMessageReceived -= onLog;
         Assert.Equal(3750f, save.xp);
+        Assert.Equal(SkillLevel.Seven, save.skills[0].currentLevel);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
