@@ -124,6 +124,9 @@ public class CommicController : SceneDataOperator<CommicStruct>
             yield return null;
         }
 
+        // Set as a skip sets it, so Space during the outgoing transition starts no second one.
+        skliped = true;
+
         // Only the two known clip names lead anywhere; any other name stays on this scene after
         // playback.
         if (videoName == "Commic1")

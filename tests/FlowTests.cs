@@ -15,8 +15,11 @@ public class FlowTests
         game.Wait(7.5f);
         Assert.True(Play.Loaded(CommicController.SCENE_NAME));
 
+        // Space while the clip's own transition runs opens no second PressToStart.
+        Play.Until(game, () => Play.Loaded(ControllerTools.TRANSITION_SCENE), 1f);
+        game.Press("space");
         game.Wait(1.2f);
-        Assert.True(Play.Loaded(PressToStartController.SCENE_NAME));
+        Assert.Single(SceneManager.loadedSceneNames, PressToStartController.SCENE_NAME);
         Assert.False(Play.Loaded(CommicController.SCENE_NAME));
         Assert.False(Play.Loaded(ControllerTools.TRANSITION_SCENE));
     }
