@@ -139,6 +139,11 @@ public class DevicesManager
             // Freeing a slot promotes queued devices in queue order.
             TryToAddDevicesFromQueue();
         }
+        else if (queuedDevices.Contains(inputDevice))
+        {
+            // A queued device that goes away leaves the queue, so it is never promoted.
+            queuedDevices.Remove(inputDevice);
+        }
         else
         {
             Debug.Log("You are trying to remove a non existing device!");

@@ -63,6 +63,13 @@ public class DevicesTests
         Assert.Contains(keyboards[5], manager.connectedDevices);
         Assert.Equal(late, Assert.Single(manager.queuedDevices));
         Assert.All(manager.connectedDevices, d => Assert.IsType<Keyboard>(d));
+
+        // A queued keyboard that is unplugged leaves the queue and is not promoted later.
+        InputSystem.RemoveDevice(late);
+        Assert.Empty(manager.queuedDevices);
+        InputSystem.RemoveDevice(keyboards[1]);
+        Assert.Equal(4, manager.connectedDevices.Count);
+        Assert.DoesNotContain(late, manager.connectedDevices);
         manager.StopDevicesManager();
     }
 
