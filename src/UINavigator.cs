@@ -87,14 +87,15 @@ public class UINavigator<T> : MonoBehaviour
     }
 
     /// <summary>
-    /// Unregisters from the new list, not the old one, so handlers that are only in the old list
-    /// keep calling this navigator.
+    /// Unregisters from the old list before taking the new one, so no handler left out of the new
+    /// list keeps calling this navigator.
     /// </summary>
     public void ResetInputs(List<InputHandler> inputHandlers)
     {
+        UnregisterActions();
+
         this.inputHandlers = inputHandlers;
 
-        UnregisterActions();
         RegisterActions();
     }
 
