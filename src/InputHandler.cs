@@ -54,7 +54,7 @@ public class InputHandler : MonoBehaviour
 
         inputDevice = assignedDevice;
         // The instance is created for this device only, and the map given here is the one Enable
-        // and Disable act on later.
+        // and Disable act on until SwitchActionMap picks another.
         inputActions = new InputActions(inputDevice);
 
         InputActions.SwitchActionMap(actionMapType);
@@ -208,11 +208,11 @@ public class InputHandler : MonoBehaviour
     public void SwitchActionMap(ActionMapType mapType)
     {
         inputActions.SwitchActionMap(mapType);
+        actionMapType = mapType;
     }
 
     /// <summary>
-    /// Acts on the map chosen in Initialize, not on one chosen later through SwitchActionMap, so
-    /// after a switch this may enable the other map.
+    /// Acts on the map chosen in Initialize or by the latest SwitchActionMap.
     /// </summary>
     public void Enable()
     {
