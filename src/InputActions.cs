@@ -229,12 +229,14 @@ public class InputActions : IDisposable
         uiMoveAction.canceled -= OnUIMoveStarted;
         uiButtonSouthAction.performed -= OnUIButtonSouthPerformed;
         uiButtonEastAction.performed -= OnUIButtonEastPerformed;
+        uiButtonQuitAction.performed -= OnUIButtonQuitPerformed;
 
         gameplayMoveAction.started -= OnGameplayMoveStarted;
         gameplayMoveAction.performed -= OnGameplayMovePerformed;
         gameplayMoveAction.canceled -= OnGameplayMoveCanceled;
         gameplayButtonSouth.performed -= OnGameplayButtonSouthPerformed;
         gameplayButtonEast.performed -= OnGameplayButtonEastPerformed;
+        gameplayButtonQuitAction.performed -= OnGameplayButtonQuitPerformed;
 
         // Dispose action maps
         uiActionMap.Dispose();
