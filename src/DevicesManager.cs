@@ -38,8 +38,8 @@ public class DevicesManager
         {
             var currentDevice = queuedDevices[i];
 
-            // Once five are connected the rest stay queued, because AddDevice would just append
-            // them to the queue a second time.
+            // Once five are connected the rest stay queued, because going on would count them as
+            // processed and take them out of the queue below.
             if (HasMaxAllowedDevices())
             {
                 break;
@@ -107,11 +107,15 @@ public class DevicesManager
 
     public void AddDevice(InputDevice inputDevice, InputDeviceChange change)
     {
-        // When all slots are full the device is queued rather than dropped, and there is no
-        // duplicate check on this path.
+        // When all slots are full the device is queued rather than dropped, unless it is already
+        // connected or queued.
         if (HasMaxAllowedDevices())
         {
-            queuedDevices.Add(inputDevice);
+            if (!connectedDevices.Contains(inputDevice) && !queuedDevices.Contains(inputDevice))
+            {
+                queuedDevices.Add(inputDevice);
+            }
+
             return;
         }
 
@@ -152,7 +156,9 @@ public class DevicesManager
 
     public void ClearDevices()
     {
-        // Only the connected list is cleared; queuedDevices keeps its entries.
+        // The queue is emptied too, so a restart queues each device only once.
+        queuedDevices.Clear();
+
         if (connectedDevices.Count > 0)
         {
             connectedDevices.Clear();
