@@ -70,6 +70,12 @@ public class InputDevicesHandler : MonoBehaviour
 
     private void OnDestroy()
     {
+        // Before Start there is no devicesHub and nothing to undo.
+        if (!activatedOnStart)
+        {
+            return;
+        }
+
         devicesHub.UnsetCurrentInputDevicesHandler(this);
 
         // Unsubscribe from devicesHub
@@ -81,6 +87,11 @@ public class InputDevicesHandler : MonoBehaviour
 
     private void OnDisable()
     {
+        if (!activatedOnStart)
+        {
+            return;
+        }
+
         devicesHub.UnsetCurrentInputDevicesHandler(this);
 
         // Unsubscribe from devicesHub
