@@ -60,6 +60,7 @@ public class UISkills : MonoBehaviour
     int lastAvailableSkillsToUnlock;
     public bool isSkillModalOpened;
     public bool isTransitioning;
+    Coroutine closingTutorial;
 
     #region Initialize
 
@@ -140,8 +141,13 @@ public class UISkills : MonoBehaviour
         {
             onFinish?.Invoke();
             // Auto-closing starts after the open tween finishes, so the hint stays fully visible
-            // for data.duration seconds.
-            StartCoroutine(CloseTutorialModal(() => { }, data.duration));
+            // for data.duration seconds. A newer hint stops the older one's timer.
+            if (closingTutorial != null)
+            {
+                StopCoroutine(closingTutorial);
+            }
+
+            closingTutorial = StartCoroutine(CloseTutorialModal(() => { }, data.duration));
         });
     }
 
