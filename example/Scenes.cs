@@ -179,7 +179,7 @@ public static class Scenes
             m.initialCutscene = VirtualCamera("InitialCutsceneCamera", 0);
             m.baseMovementCamera = VirtualCamera("BaseMovementCamera", 10);
             m.jumpMovementCamera = VirtualCamera("JumpMovementCamera", 0);
-            m.pppp = Add<ParallaxEffect>(background);
+            m.parallaxEffect = Add<ParallaxEffect>(background);
             m.shakeLevels = Enumerable.Range(0, 4).Select(i => new ShakeData
             {
                 shakeLevel = (ShakeLevel)i,

@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class CameraManager : MonoBehaviour
 {
-    public ParallaxEffect pppp;
+    public ParallaxEffect parallaxEffect;
 
     [Header("Virtual cameras")] public CinemachineVirtualCamera initialCutscene;
     public CinemachineVirtualCamera baseMovementCamera;
@@ -43,7 +43,7 @@ public class CameraManager : MonoBehaviour
         jumpMovementCamera.gameObject.SetActive(true);
         baseMovementCamera.gameObject.SetActive(true);
         Camera.main.gameObject.SetActive(true);
-        pppp.gameObject.SetActive(true);
+        parallaxEffect.gameObject.SetActive(true);
     }
 
     public void RegisterCamera(CameraShake cameraShake)
