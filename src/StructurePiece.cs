@@ -8,7 +8,7 @@ public class StructurePiece : MonoBehaviour
     public Rigidbody2D rb;
     public Collider2D col;
     public SpriteRenderer spriteRenderer;
-    Vector3 startPosition;
+    Vector3 startScale;
 
     #region Lifecycle
 
@@ -29,8 +29,7 @@ public class StructurePiece : MonoBehaviour
             spriteRenderer = GetComponent<SpriteRenderer>();
         }
 
-        // The field is named startPosition but stores the local scale.
-        startPosition = transform.localScale;
+        startScale = transform.localScale;
     }
     #endregion
 
