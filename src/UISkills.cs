@@ -189,7 +189,7 @@ public class UISkills : MonoBehaviour
         {
             var currentSkill = skills[i];
 
-            // A maxed skill is drawn as locked, which the same as a skill the player cannot
+            // A maxed skill is drawn as locked, the same as a skill the player cannot
             // afford.
             if (currentSkill.currentLevel == SkillLevel.Seven)
             {
