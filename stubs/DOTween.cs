@@ -121,14 +121,17 @@ namespace DG.Tweening
 
         internal static Tweener To(Object target, float duration, Func<Action<float>> begin) => Add(new Tweener(target, duration, begin));
 
-        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        internal static Tweener To(Object target, Func<float> read, Action<float> write, float endValue, float duration)
         {
-            return To(null, duration, () =>
+            return To(target, duration, () =>
             {
-                float from = getter();
-                return t => setter(from + (endValue - from) * t);
+                float from = read();
+                return t => write(from + (endValue - from) * t);
             });
         }
+
+        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
+            To(null, () => getter(), x => setter(x), endValue, duration);
 
         public static Sequence Sequence() => Add(new Sequence());
 
@@ -179,23 +182,14 @@ namespace DG.Tweening
             });
         }
 
-        static Tweener Fade(Object target, float endValue, float duration, Func<float> read, Action<float> write)
-        {
-            return DOTween.To(target, duration, () =>
-            {
-                float from = read();
-                return t => write(from + (endValue - from) * t);
-            });
-        }
-
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
-            Fade(target, endValue, duration, () => target.alpha, a => target.alpha = a);
+            DOTween.To(target, () => target.alpha, a => target.alpha = a, endValue, duration);
 
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration) =>
-            Fade(target, endValue, duration, () => target.color.a, a => target.color.a = a);
+            DOTween.To(target, () => target.color.a, a => target.color.a = a, endValue, duration);
 
         public static Tweener DOFade(this TMP_Text target, float endValue, float duration) =>
-            Fade(target, endValue, duration, () => target.color.a, a => target.color.a = a);
+            DOTween.To(target, () => target.color.a, a => target.color.a = a, endValue, duration);
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
             Move(target, endValue, duration, () => target.localScale, v => target.localScale = v);
