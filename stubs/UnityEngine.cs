@@ -656,6 +656,13 @@ namespace UnityEngine
                 return;
             }
 
+            SendDisable(tree);
+            coroutines.Where(c => tree.Contains(c.owner.gameObject)).ToList().ForEach(c => c.done = true);
+        }
+
+        /// <summary>OnDisable for every awoken behaviour that is still enabled in the tree.</summary>
+        static void SendDisable(List<GameObject> tree)
+        {
             foreach (var gameObject in tree)
             {
                 foreach (var behaviour in gameObject.components.OfType<Behaviour>().ToList())
@@ -663,8 +670,6 @@ namespace UnityEngine
                     if (behaviour.awoken) SetEnabledState(behaviour, false);
                 }
             }
-
-            coroutines.Where(c => tree.Contains(c.owner.gameObject)).ToList().ForEach(c => c.done = true);
         }
 
         static void DestroyQueued()
@@ -677,13 +682,7 @@ namespace UnityEngine
                 {
                     if (root.destroyed) continue;
                     var tree = Tree(root).ToList();
-                    foreach (var gameObject in tree)
-                    {
-                        foreach (var behaviour in gameObject.components.OfType<Behaviour>().ToList())
-                        {
-                            if (behaviour.awoken) SetEnabledState(behaviour, false);
-                        }
-                    }
+                    SendDisable(tree);
 
                     foreach (var gameObject in tree)
                     {
