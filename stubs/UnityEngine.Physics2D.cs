@@ -44,7 +44,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float distance;
     }
 
@@ -157,7 +156,7 @@ namespace UnityEngine
                 float near = 0f, far = distance;
                 if (!Slab(origin.x, dir.x, collider.Min.x, collider.Max.x, ref near, ref far)) continue;
                 if (!Slab(origin.y, dir.y, collider.Min.y, collider.Max.y, ref near, ref far)) continue;
-                hits.Add(new RaycastHit2D { collider = collider, distance = near, point = origin + dir * near });
+                hits.Add(new RaycastHit2D { collider = collider, distance = near });
             }
 
             int count = 0;

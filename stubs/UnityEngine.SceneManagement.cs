@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
 
     public class AsyncOperation
     {
-        public bool isDone => true;
     }
 
     public static class SceneManager

@@ -131,7 +131,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
     }
 
-    public enum KeyCode { None, Space, Escape, A, D, I, P, S, W }
+    public enum KeyCode { None, Space, A, P }
 
     public static class Input
     {
